@@ -102,8 +102,7 @@ namespace _2CanCLI
             paymentController.SetCredentials(Username, Password);
             paymentController.SetReaderType(ReaderType.RP05COM, Port);
             Connection();
-            // When the pinpad is not connected no result code is written, and Main still blocks on
-            // Console.Read.
+            // When the pinpad is not connected, 254 is written and the process ends.
             if (paymentController.IsConnected)
             {
                 switch (Operation)
@@ -128,8 +127,17 @@ namespace _2CanCLI
                     default:
                         Console.WriteLine("No such operation");
                         log("No such operation");
+                        File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_code.txt", "-1", System.Text.Encoding.GetEncoding(1251));
+                        File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_description.txt", "No such operation", System.Text.Encoding.GetEncoding(1251));
+                        Environment.Exit(0);
                         break;
                 }
+            }
+            else
+            {
+                File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_code.txt", "254", System.Text.Encoding.GetEncoding(1251));
+                File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_description.txt", "Pinpad Disconnected", System.Text.Encoding.GetEncoding(1251));
+                Environment.Exit(0);
             }
         }
 
@@ -172,7 +180,7 @@ namespace _2CanCLI
             paymentController.Enable();
             // Enable returns before the pinpad is ready, so the fixed 4-second wait gives the
             // reader time to connect; IsConnected is checked right after, and if it is still false
-            // no operation runs and no result file is written.
+            // no operation runs and 254 is written.
             System.Threading.Thread.Sleep(4000);
         }
 
@@ -408,9 +416,11 @@ namespace _2CanCLI
                     log("Cant reverse");
                     Environment.Exit(0);
                     break;
-                // Reverse events without their own code only log the name and end the process, and
-                // no result code is written for them.
+                // Reverse events without their own code are written as 248, with the event's name as
+                // the description.
                 default:
+                    File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_code.txt", "248", System.Text.Encoding.GetEncoding(1251));
+                    File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_description.txt", re, System.Text.Encoding.GetEncoding(1251));
                     log(re);
                     Environment.Exit(0);
                     break;

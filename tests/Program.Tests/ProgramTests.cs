@@ -70,11 +70,12 @@ namespace _2CanCLI.Tests
         }
 
         [Fact]
-        public void UnknownOperationIsLoggedWithNoResult()
+        public void UnknownOperationIsLoggedAndWritesMinusOne()
         {
             var register = new Register();
             Assert.Contains("No such operation", register.Run("-o sale"));
-            Assert.Null(register.Read("result_code.txt"));
+            Assert.Equal("-1", register.Read("result_code.txt"));
+            Assert.Equal("No such operation", register.Read("result_description.txt"));
             Assert.Contains("No such operation", register.Read("2can_cli.log"));
         }
     }
@@ -110,12 +111,12 @@ namespace _2CanCLI.Tests
         }
 
         [Fact]
-        public void MissingPinpadWritesNoResult()
+        public void MissingPinpadWritesDisconnected()
         {
             var register = new Register();
             File.Delete(Path.Combine(register.Folder, "COM3"));
             register.Run("-o payment -a 100");
-            Assert.Null(register.Read("result_code.txt"));
+            Assert.Equal("254", register.Read("result_code.txt"));
         }
     }
 
