@@ -271,7 +271,7 @@ namespace _2CanCLI
         /// <summary>
         /// Any proposed schedule is accepted without showing the steps to the user.
         /// </summary>
-        private static bool onConfirmScheduleDelegate(List<KeyValuePair<DateTime, decimal>> steps, decimal totalс)
+        private static bool onConfirmScheduleDelegate(List<KeyValuePair<DateTime, decimal>> steps, decimal total)
         {
             Console.WriteLine("in confirm schedule delegate");
             return true;
