@@ -39,7 +39,7 @@ namespace _2CanCLI
             [Option('v', "verbose", Default = false ,HelpText = "Prints all messages to standard output.")]
             public bool Verbose { get; set; }
         }
-        private static Ibox.Pro.SDK.External.PaymentController paymentController = Ibox.Pro.SDK.External.PaymentController.Instance;
+        private static PaymentController paymentController = PaymentController.Instance;
 
         private static APIAuthResult authResult = null;
         private static List<LinkedCard> linkedCards;
@@ -49,9 +49,9 @@ namespace _2CanCLI
         private static void Main(string[] args)
         {
             paymentController.ClientProductCode = "YOUR_CLIENT_PRODUCT_CODE";
-            paymentController.SelectApplicationDelegate = new Ibox.Pro.SDK.External.PaymentController.SelectApplicationCallback(onRequestSelectApplication);
-            paymentController.ConfirmScheduleDelegate = new Ibox.Pro.SDK.External.PaymentController.ConfirmScheduleCallback(onConfirmScheduleDelegate);
-            paymentController.ScheduleCreationFailedDelegate = new Ibox.Pro.SDK.External.PaymentController.ScheduleCreationFailedCallback(onScheduleCreationFailedDelegate);
+            paymentController.SelectApplicationDelegate = new PaymentController.SelectApplicationCallback(onRequestSelectApplication);
+            paymentController.ConfirmScheduleDelegate = new PaymentController.ConfirmScheduleCallback(onConfirmScheduleDelegate);
+            paymentController.ScheduleCreationFailedDelegate = new PaymentController.ScheduleCreationFailedCallback(onScheduleCreationFailedDelegate);
 
             paymentController.ReaderEvent += new PaymentController.ReaderEventHandler(onReaderEvent);
             paymentController.ErrorEvent += new PaymentController.ErrorEventHandler(onErrorEvent);
@@ -262,7 +262,7 @@ namespace _2CanCLI
         /// Returning false here is passed back to the SDK as the answer to a failed schedule
         /// creation.
         /// </summary>
-        private static bool onScheduleCreationFailedDelegate(Ibox.Pro.SDK.External.PaymentError error, string description)
+        private static bool onScheduleCreationFailedDelegate(PaymentError error, string description)
         {
             Console.WriteLine("onScheduleCreationFailedDelegate");
             return false;
