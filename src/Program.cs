@@ -145,10 +145,9 @@ namespace _2CanCLI
         {
             // Auth runs after the pinpad is enabled, so a sign-in error is only reported when the
             // reader connected first.
-            APIAuthResult res = PaymentController.Instance.Auth();
-            authResult = res;
+            authResult = PaymentController.Instance.Auth();
 
-            if (res != null && res.ErrorCode == 0)
+            if (authResult != null && authResult.ErrorCode == 0)
             {
                 linkedCards = authResult.Account.LinkedCards;
 
@@ -167,8 +166,8 @@ namespace _2CanCLI
             }
             else
             {
-                Console.WriteLine(string.Format("AUTH ERROR : {0}({1})", (res == null ? "null" : res.ErrorMessage), (res == null ? "null" : res.ErrorCode.ToString())));
-                log(string.Format("AUTH ERROR : {0}({1})", (res == null ? "null" : res.ErrorMessage), (res == null ? "null" : res.ErrorCode.ToString())));
+                Console.WriteLine(string.Format("AUTH ERROR : {0}({1})", (authResult == null ? "null" : authResult.ErrorMessage), (authResult == null ? "null" : authResult.ErrorCode.ToString())));
+                log(string.Format("AUTH ERROR : {0}({1})", (authResult == null ? "null" : authResult.ErrorMessage), (authResult == null ? "null" : authResult.ErrorCode.ToString())));
                 File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_code.txt", "252", System.Text.Encoding.GetEncoding(1251));
                 File.WriteAllText("C:\\ProgramData\\GARREVIK\\Garrevik_Kassa\\lib\\native\\result_description.txt", "authorization error", System.Text.Encoding.GetEncoding(1251));
                 Environment.Exit(0);
